@@ -7,13 +7,18 @@ using Xunit;
 
 namespace PdfVirtaulPrinter.Tests
 {
-    public class ProgramTests
+    public class ProgramTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "pdfVirtaul tests " + Guid.NewGuid().ToString("N"));
 
         public ProgramTests()
         {
             Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
         }
 
         string MakePrint(string name)
