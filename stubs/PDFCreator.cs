@@ -13,24 +13,27 @@ namespace pdfforge.PDFCreator.Core.Printing.Printer
 {
     public interface ISystemPrinterProvider
     {
-        IEnumerable<string> GetInstalledPrinterNames();
+        // Each installed printer's name with its port.
+        IDictionary<string, string> GetInstalledPrinters();
     }
 
     public class SystemPrinterProvider : ISystemPrinterProvider
     {
-        public const string PrintersKey = @"SYSTEM\CurrentControlSet\Control\Print\Printers";
-
-        public IEnumerable<string> GetInstalledPrinterNames()
+        public IDictionary<string, string> GetInstalledPrinters()
         {
-            using (RegistryKey printers = Registry.LocalMachine.OpenSubKey(PrintersKey))
+            var installed = new Dictionary<string, string>();
+            using (RegistryKey printers = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Printers"))
             {
-                if (printers == null)
+                foreach (string name in printers == null ? new string[0] : printers.GetSubKeyNames())
                 {
-                    return new List<string>();
+                    using (RegistryKey printer = printers.OpenSubKey(name))
+                    {
+                        // Mono lower-cases key names, so each printer's name is read from its Name value.
+                        installed[Convert.ToString(printer.GetValue("Name"))] = Convert.ToString(printer.GetValue("Port"));
+                    }
                 }
-                // Mono lower-cases key names, so each printer's name is read from its Name value.
-                return printers.GetSubKeyNames().Select(k => Convert.ToString(printers.OpenSubKey(k).GetValue("Name"))).ToList();
             }
+            return installed;
         }
     }
 
@@ -50,13 +53,7 @@ namespace pdfforge.PDFCreator.Core.Printing.Printer
 
         public IEnumerable<string> GetPDFCreatorPrinters()
         {
-            return _systemPrinterProvider.GetInstalledPrinterNames().Where(name =>
-            {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(SystemPrinterProvider.PrintersKey + @"\" + name))
-                {
-                    return key != null && Convert.ToString(key.GetValue("Port")) == "pdfcmon";
-                }
-            }).ToList();
+            return _systemPrinterProvider.GetInstalledPrinters().Where(p => p.Value == "pdfcmon").Select(p => p.Key).ToList();
         }
     }
 }
