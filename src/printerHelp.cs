@@ -58,8 +58,13 @@ namespace PdfVirtaulPrinter
             RegistryKey local = Registry.LocalMachine;
             // Throws if the key or the Program value is absent; callers rely on their own catch
             // blocks for that case.
-            String ComPath = local.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Monitors\pdfcmon\Ports", true).GetValue("Program").ToString();
-            String ViewPath = local.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Monitors\pdfcmon\Ports\pdfcmon", true).GetValue("Program").ToString();
+            String ComPath, ViewPath;
+            using (RegistryKey ComKey = local.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Monitors\pdfcmon\Ports"))
+            using (RegistryKey ViewKey = local.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Print\Monitors\pdfcmon\Ports\pdfcmon"))
+            {
+                ComPath = ComKey.GetValue("Program").ToString();
+                ViewPath = ViewKey.GetValue("Program").ToString();
+            }
 
             // Both port entries must name runSoft; a match in only one of them still counts as not
             // bound.
