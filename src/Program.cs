@@ -64,8 +64,8 @@ namespace PdfVirtaulPrinter
             if (args.Length > 1)
             {
                 // Matching the mode name ignores case.
-                string methed = args[0].ToLower();
-                if (args.Length >3 && methed == "initprint")
+                string mode = args[0].ToLower();
+                if (args.Length >3 && mode == "initprint")
                 {
                     bool CheckPrintStatus = false;
                     string printName = args[1];
@@ -95,7 +95,7 @@ namespace PdfVirtaulPrinter
                     // was caught.
                     nReturn = CheckPrintStatus ? 1: 0;
                 }
-                else if (args.Length > 3 && methed == "export")
+                else if (args.Length > 3 && mode == "export")
                 {
                     Console.WriteLine("////////////start print/////////////////");
                     //打印创建pdf
@@ -104,7 +104,7 @@ namespace PdfVirtaulPrinter
                     string iniFileName = args[2];
                     //打印集合
                     string printSetList = args[3];
-                    List<string> StrPrintSetList = new List<string>();
+                    List<string> printSets = new List<string>();
                     // The INI file lists the print sets as keys 1 to number in section inFile;
                     // when number is missing it is 0 and the list stays empty.
                     uint listLen = IniFileHelp.ReadIniData("inFile", "number", 0, iniFileName);
@@ -114,7 +114,7 @@ namespace PdfVirtaulPrinter
                     for (int index = 1; index <= listLen; index++)
                     {
                         string strItem = IniFileHelp.ReadIniData("inFile", index.ToString(), "", iniFileName);
-                        StrPrintSetList.Add(strItem);
+                        printSets.Add(strItem);
                     }
                     string pdfkey = args.Length > 4 ? args[4] : null;
 
@@ -123,13 +123,13 @@ namespace PdfVirtaulPrinter
 
                     // All modes share one working folder under the user's temp path.
                     pdfCreator pconv = new pdfCreator(@Path.GetTempPath() + "pdfVirtaul", inputFileName, iniFileName, pdfkey, iPrintDelayTime);
-                    if (pconv.StarteConveret1(StrPrintSetList, printSetList))
+                    if (pconv.StartConvert(printSets, printSetList))
                     {
                         nReturn =  1;
                     }
                     Console.WriteLine("////////////end print/////////////////");
                 }
-                else if (args.Length > 4 && methed == "infodatafile")
+                else if (args.Length > 4 && mode == "infodatafile")
                 {
                     //读取pdf信息
                     //保存文件
@@ -150,7 +150,7 @@ namespace PdfVirtaulPrinter
 
                     //打印相关
                     pdfCreator pconv = new pdfCreator(@Path.GetTempPath() + "pdfVirtaul", inputFileName, iniFileName, pdfKeyFile, 0);
-                    if (pconv.StarteConveretInf(infoFile, sourceFile))
+                    if (pconv.StartConvertInfo(infoFile, sourceFile))
                     {
                         nReturn = 1;
                     }

@@ -31,7 +31,7 @@ namespace PdfVirtaulPrinter
         /// <summary>
         /// Joins the print sets that printSetList names by INI number, such as 2,1, in that order.
         /// </summary>
-        public bool StarteConveret1(List<string> printSets, string printSetList)
+        public bool StartConvert(List<string> printSets, string printSetList)
         {
             List<string> files = new List<string>();
             foreach (string item in printSetList.Split(','))
@@ -51,7 +51,7 @@ namespace PdfVirtaulPrinter
         /// Converts sourceFile, then adds the save file to the print list as the next print set and
         /// writes its number and source into infoFile.
         /// </summary>
-        public bool StarteConveretInf(string infoFile, string sourceFile)
+        public bool StartConvertInfo(string infoFile, string sourceFile)
         {
             if (!ConvertFiles(new List<string> { sourceFile }))
             {

@@ -33,10 +33,10 @@ namespace PdfVirtaulPrinter
         {
             // Only printers reported by PDFCreator count, and the name match is exact and
             // case-sensitive.
-            IEnumerable<string> iplist1 = _printerHelper.GetPDFCreatorPrinters();
-            foreach (var o in iplist1)
+            IEnumerable<string> printers = _printerHelper.GetPDFCreatorPrinters();
+            foreach (var printer in printers)
             {
-                if(o == printName)
+                if(printer == printName)
                 {
                     return true;
                 }
@@ -97,8 +97,8 @@ namespace PdfVirtaulPrinter
             }
 
             Console.WriteLine("install {0}", printName);
-            string arguments1 = "-i " + QuoteArgument(printName) + " -o " + QuoteArgument(ExeFile);
-            CallPrinterHelper(arguments1);
+            string installArguments = "-i " + QuoteArgument(printName) + " -o " + QuoteArgument(ExeFile);
+            CallPrinterHelper(installArguments);
             return PrintSoft(printName, ExeFile);
         }
 
