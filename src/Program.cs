@@ -119,10 +119,10 @@ namespace PdfVirtaulPrinter
                     string pdfkey = args.Length > 4 ? args[4] : null;
 
                     // int.Parse throws on a non-numeric delay, and this is not caught here.
-                    int iPrintDelayTime = args.Length > 5 ? int.Parse(args[5]) : int.Parse("0");
+                    int iPrintDelayTime = args.Length > 5 ? int.Parse(args[5]) : 0;
 
                     // All modes share one working folder under the user's temp path.
-                    pdfCreator pconv = new pdfCreator(@Path.GetTempPath() + "pdfVirtaul", inputFileName, iniFileName, pdfkey, iPrintDelayTime);
+                    pdfCreator pconv = new pdfCreator(Path.GetTempPath() + "pdfVirtaul", inputFileName, iniFileName, pdfkey, iPrintDelayTime);
                     if (pconv.StartConvert(printSets, printSetList))
                     {
                         nReturn =  1;
@@ -149,7 +149,7 @@ namespace PdfVirtaulPrinter
                     }
 
                     //打印相关
-                    pdfCreator pconv = new pdfCreator(@Path.GetTempPath() + "pdfVirtaul", inputFileName, iniFileName, pdfKeyFile, 0);
+                    pdfCreator pconv = new pdfCreator(Path.GetTempPath() + "pdfVirtaul", inputFileName, iniFileName, pdfKeyFile, 0);
                     if (pconv.StartConvertInfo(infoFile, sourceFile))
                     {
                         nReturn = 1;
