@@ -1,14 +1,7 @@
-using pdfforge.PDFCreator;
-using pdfforge.PDFCreator.Core.Printing.Printer;
-using pdfforge.PDFCreator.Utilities;
-using pdfforge.PDFCreator.Utilities.Process;
-using Microsoft.Win32;
 using PdfVirtaulPrinter.utilit;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Security.Principal;
 
 namespace PdfVirtaulPrinter
 {

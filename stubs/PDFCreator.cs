@@ -152,7 +152,3 @@ namespace pdfforge.PDFCreator.Utilities
         }
     }
 }
-
-namespace pdfforge.PDFCreator.Utilities.Process
-{
-}
